@@ -1,0 +1,10 @@
+namespace FollowerMonitor.Models
+{
+    /// <summary>
+    /// One YouTube channel item; only its snippet is read.
+    /// </summary>
+    public class YouTubeChannelItem
+    {
+        public YouTubeChannelSnippet Snippet { get; set; }
+    }
+}

@@ -1,0 +1,17 @@
+using Rg.Plugins.Popup.Pages;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace FollowerMonitor.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class FeedbackPage : PopupPage
+    {
+        public FeedbackPage ()
+        {
+            // Builds the XAML; Prism autowiring supplies the view model behind its bindings.
+            InitializeComponent ();
+        }
+    }
+}
