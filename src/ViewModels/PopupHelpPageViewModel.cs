@@ -1,4 +1,3 @@
-using Plugin.Iconize;
 using Prism.Navigation;
 using System;
 using System.Collections.ObjectModel;

@@ -2,7 +2,6 @@ using FollowerMonitor.Models;
 using FollowerMonitor.Services;
 using Prism.Navigation;
 using Prism.Services;
-using Rg.Plugins.Popup.Services;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

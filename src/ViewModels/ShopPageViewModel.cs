@@ -3,7 +3,6 @@ using FollowerMonitor.Services;
 using Newtonsoft.Json;
 using Prism.Navigation;
 using Prism.Services;
-using Rg.Plugins.Popup.Services;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
