@@ -319,18 +319,21 @@ namespace FollowerMonitor.ViewModels
                             break;
                     }
 
-                    // A negative count means the fetch failed; count is lowered because the
-                    // channel may not be added, and the last cached value stored under the channel
-                    // Id is used if present. The shown name drops the 4-character ".png" suffix,
-                    // e.g. "twitch.png" gives "twitch".
+                    // A negative count means the fetch failed; the last cached value stored under
+                    // the channel Id is used if present, else count is lowered because the channel
+                    // is not added. The shown name drops the 4-character ".png" suffix, e.g.
+                    // "twitch.png" gives "twitch".
                     if (followers < 0)
                     {
-                        count--;
                         ErrorMessage = $"Error: Fail to load <" + l.Item.SocialMediaIcon.Substring(0, l.Item.SocialMediaIcon.Length - 4) + $"> {l.Item.Name}";
 
                         if (Application.Current.Properties.ContainsKey(l.Item.Id))
                         {
                             followers = (int)Application.Current.Properties[l.Item.Id];
+                        }
+                        else
+                        {
+                            count--;
                         }
                     }
 
@@ -348,9 +351,7 @@ namespace FollowerMonitor.ViewModels
 
 
                     // The list is published once every enabled channel is either added or counted
-                    // out. A failed channel that still got a cached value is both added and
-                    // subtracted, so this equality can be missed and the list and IsRefreshing
-                    // left unchanged.
+                    // out.
                     if (sub.Count == count)
                     {
                         IsRefreshing = false;

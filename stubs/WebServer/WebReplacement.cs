@@ -54,6 +54,7 @@ namespace FollowerMonitor.WebServer
             "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg==");
 
         private readonly int port;
+        private readonly string caPemFile;
         private readonly RSA leafKey = RSA.Create(2048);
         private readonly X509Certificate2 authority;
         private readonly ConcurrentDictionary<string, X509Certificate2> certificates = new ConcurrentDictionary<string, X509Certificate2>();
@@ -62,13 +63,13 @@ namespace FollowerMonitor.WebServer
         public WebReplacement(int port, string caPemFile, string dataFile)
         {
             this.port = port;
+            this.caPemFile = caPemFile;
             Data = JsonConvert.DeserializeObject<WebData>(File.ReadAllText(dataFile));
 
             var request = new CertificateRequest("CN=FollowerMonitor web replacement CA", RSA.Create(2048), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
             request.CertificateExtensions.Add(new X509BasicConstraintsExtension(true, false, 0, true));
             request.CertificateExtensions.Add(new X509KeyUsageExtension(X509KeyUsageFlags.KeyCertSign | X509KeyUsageFlags.CrlSign, true));
             authority = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddYears(1));
-            File.WriteAllText(caPemFile, authority.ExportCertificatePem());
         }
 
         public WebData Data { get; }
@@ -83,6 +84,7 @@ namespace FollowerMonitor.WebServer
         {
             listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
+            File.WriteAllText(caPemFile, authority.ExportCertificatePem());
             Task.Run(async () =>
             {
                 while (true)

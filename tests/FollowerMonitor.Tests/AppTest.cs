@@ -1,0 +1,78 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using FollowerMonitor.Platform;
+using FollowerMonitor.ViewModels;
+using FollowerMonitor.WebServer;
+using Plugin.InAppBilling;
+using Xamarin.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace FollowerMonitor.Tests
+{
+    /// <summary>
+    /// Starts App on the stand-in platform, with a fresh properties store, against the web
+    /// replacement; acts as the user does.
+    /// </summary>
+    public abstract class AppTest
+    {
+        protected static readonly WebReplacement Web;
+
+        protected readonly string Folder = Directory.CreateTempSubdirectory("followermonitor-test").FullName;
+
+        protected App App;
+
+        protected AppTest()
+        {
+            CrossInAppBilling.Current.CompletesPurchases = false;
+            CrossInAppBilling.Current.PurchasedProductIds.Clear();
+        }
+
+        static AppTest()
+        {
+            Web = new WebReplacement(new Uri(Environment.GetEnvironmentVariable("HTTPS_PROXY")).Port,
+                Environment.GetEnvironmentVariable("SSL_CERT_FILE"), Path.Combine(AppContext.BaseDirectory, "sample-data.json"));
+            Web.Start();
+        }
+
+        protected NavigationPage Stack => (NavigationPage)App.MainPage;
+
+        protected Page Current => Stack.CurrentPage;
+
+        protected MainPageViewModel Home => (MainPageViewModel)Stack.RootPage.BindingContext;
+
+
+        /// <summary>Starts the app (again) on this test's store and waits for Home's first refresh.</summary>
+        protected MainPageViewModel StartApp()
+        {
+            Phone.Start(Folder);
+            App = new App();
+            var home = Home;
+            Phone.WaitUntil(() => !home.IsRefreshing);
+            return home;
+        }
+
+        /// <summary>Taps the toolbar item of the current page that shows this icon.</summary>
+        protected void TapToolbar(string icon)
+        {
+            Current.ToolbarItems.Single(t => ((FileImageSource)t.IconImageSource).File == icon).Command.Execute(null);
+        }
+
+        protected T CurrentModel<T>() => (T)Current.BindingContext;
+
+        protected static T Find<T>(Element root, Func<T, bool> match = null) where T : Element =>
+            Descendants(root).OfType<T>().First(e => match == null || match(e));
+
+        private static IEnumerable<Element> Descendants(Element root) =>
+            root.LogicalChildren.SelectMany(child => new[] { child }.Concat(Descendants(child)));
+
+        protected static string LastDialog()
+        {
+            lock (Phone.Dialogs)
+                return Phone.Dialogs.LastOrDefault();
+        }
+    }
+}
