@@ -43,12 +43,14 @@ namespace Prism.Navigation
 
     /// <summary>
     /// Navigates for one page: its view model's service. With no page it starts the app,
-    /// setting the first page of the path as Application.Current.MainPage.
+    /// setting the first page of the path as Application.Current.MainPage. Going back, by
+    /// GoBackAsync or the back button, is followed through the NavigationPage's Popped event.
     /// </summary>
     public class PageNavigationService : INavigationService
     {
         private readonly Container container;
         private readonly Page page;
+        private static INavigationParameters backParameters;
 
         public PageNavigationService(Container container, Page page)
         {
@@ -65,12 +67,14 @@ namespace Prism.Navigation
             foreach (var segment in name.Split('/'))
             {
                 var next = container.CreatePage(segment);
+                if (next is NavigationPage stack)
+                    stack.Popped += (sender, e) => OnPopped(stack, e.Page);
                 if (target is NavigationPage navigationPage)
                     await navigationPage.PushAsync(next);
                 else if (target == null && page == null)
                     Application.Current.MainPage = next;
                 else
-                    await ((target ?? page).Parent as NavigationPage).PushAsync(next);
+                    await ((NavigationPage)page.Parent).PushAsync(next);
                 target = next;
             }
 
@@ -82,13 +86,20 @@ namespace Prism.Navigation
 
         public async Task GoBackAsync(INavigationParameters parameters)
         {
-            parameters = parameters ?? new NavigationParameters();
-            var navigationPage = (NavigationPage)page.Parent;
-            await navigationPage.PopAsync();
+            backParameters = parameters;
+            await ((NavigationPage)page.Parent).PopAsync();
+        }
 
-            (page.BindingContext as INavigationAware)?.OnNavigatedFrom(parameters);
+        /// <summary>
+        /// A page left by GoBackAsync or by the platform's back button.
+        /// </summary>
+        private static void OnPopped(NavigationPage navigationPage, Page popped)
+        {
+            var parameters = backParameters ?? new NavigationParameters();
+            backParameters = null;
+            (popped.BindingContext as INavigationAware)?.OnNavigatedFrom(parameters);
             (navigationPage.CurrentPage.BindingContext as INavigationAware)?.OnNavigatedTo(parameters);
-            (page.BindingContext as IDestructible)?.Destroy();
+            (popped.BindingContext as IDestructible)?.Destroy();
         }
     }
 }

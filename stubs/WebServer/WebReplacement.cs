@@ -74,6 +74,9 @@ namespace FollowerMonitor.WebServer
 
         public WebData Data { get; }
 
+        /// <summary>While set, every connection is closed unanswered, as when the network is lost.</summary>
+        public bool Unreachable { get; set; }
+
         /// <summary>Each feedback received, as "appname|email|feedback".</summary>
         public List<string> Feedback { get; } = new List<string>();
 
@@ -118,7 +121,7 @@ namespace FollowerMonitor.WebServer
                         stream = tls;
                         head = ReadHead(stream);
                     }
-                    while (head != null)
+                    while (head != null && !Unreachable)
                     {
                         Answer(stream, host, head);
                         head = ReadHead(stream);
