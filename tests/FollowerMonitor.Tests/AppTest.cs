@@ -50,10 +50,23 @@ namespace FollowerMonitor.Tests
         {
             Phone.Start(Folder);
             App = new App();
+            var started = DateTime.Now;
             var home = Home;
-            Phone.WaitUntil(() => !home.IsRefreshing);
+            Assert.Equal("Home", home.Title);
+            Phone.WaitUntil(() => home.LastRefreshDateTime > started && !home.IsRefreshing);
             return home;
         }
+
+        /// <summary>Does what leads back to Home and waits until Home has shown its refreshed list.</summary>
+        protected void WaitForHomeAfter(Action action)
+        {
+            var published = false;
+            Home.PropertyChanged += (sender, e) => published |= e.PropertyName == nameof(MainPageViewModel.Subscriptions);
+            action();
+            Phone.WaitUntil(() => published);
+        }
+
+        protected static void SaveProperties() => Application.Current.SavePropertiesAsync().Wait();
 
         /// <summary>Taps the toolbar item of the current page that shows this icon.</summary>
         protected void TapToolbar(string icon)

@@ -16,8 +16,9 @@ namespace FollowerMonitor.Tests
         {
             Find<Entry>(Current).Text = email;
             Find<Editor>(Current).Text = feedback;
+            var shown = Phone.Dialogs.Count;
             Find<Button>(Current, b => b.Text == "Send").Command.Execute(null);
-            Phone.WaitUntil(() => !(Current.BindingContext is FeedbackPageViewModel feedback && feedback.IsRunning));
+            Phone.WaitUntil(() => Phone.Dialogs.Count > shown);
         }
 
         [Fact]
@@ -33,7 +34,7 @@ namespace FollowerMonitor.Tests
             Assert.Equal("Error: Invalid Email Format", LastDialog());
             Assert.IsType<FeedbackPage>(Current);
 
-            Send("fan@mail.example", "Nice app");
+            WaitForHomeAfter(() => Send("fan@mail.example", "Nice app"));
 
             Assert.Equal("Successful: Your feedback is sent. Thank you!", LastDialog());
             lock (Web.Feedback)
@@ -80,8 +81,7 @@ namespace FollowerMonitor.Tests
             Find<Picker>(Current).SelectedIndex = 2;
             Assert.Equal(1, settings.SelectedTheme);
 
-            Stack.SendBackButtonPressed();
-            Phone.WaitUntil(() => !Home.IsRefreshing);
+            WaitForHomeAfter(() => Stack.SendBackButtonPressed());
 
             Assert.Equal((5, "stone", "True"), ((int)Application.Current.Properties["UpdateInMinutes"], Application.Current.Properties["Theme"], Application.Current.Properties["NightMode"]));
             var row = (Grid)((ViewCell)Find<ListView>(Current).TemplatedItems[0]).View;

@@ -38,9 +38,10 @@ namespace FollowerMonitor.Tests
                 Web.Data.YouTube[0].Followers = 11300000;
             }
 
+            Phone.WaitUntil(() => CrossMTAdmob.Current.ShownInterstitials == shown + 1);
             Assert.Equal(11300001, home.Subscriptions.Single().Subscriptions);
             Assert.True(home.LastRefreshDateTime > before);
-            Assert.Equal((loaded + 1, shown + 1), (CrossMTAdmob.Current.LoadedInterstitials.Count, CrossMTAdmob.Current.ShownInterstitials));
+            Assert.Equal(loaded + 1, CrossMTAdmob.Current.LoadedInterstitials.Count);
             Assert.Contains(TimeSpan.FromMinutes(15), Phone.Timers);
             Assert.Contains(TimeSpan.FromSeconds(5), Phone.Timers);
         }
@@ -64,7 +65,7 @@ namespace FollowerMonitor.Tests
             StartApp();
             Assert.NotNull(Find<MTAdView>(Current));
             Application.Current.Properties["Ads"] = "Purchased";
-            Application.Current.SavePropertiesAsync().Wait();
+            SaveProperties();
             StartApp();
             var loaded = CrossMTAdmob.Current.LoadedInterstitials.Count;
 

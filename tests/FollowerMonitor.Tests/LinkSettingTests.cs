@@ -73,8 +73,7 @@ namespace FollowerMonitor.Tests
             ToggleCheckBox(0);
             Assert.Equal("0TikTok,1Twitch-", Order(links));
 
-            Stack.SendBackButtonPressed();
-            Phone.WaitUntil(() => !Home.IsRefreshing);
+            WaitForHomeAfter(() => Stack.SendBackButtonPressed());
 
             var saved = JsonConvert.DeserializeObject<List<LinkSetting>>((string)Application.Current.Properties["LinkSettings"]);
             Assert.Equal(new[] { "TikTok", "Twitch" }, saved.Select(l => l.Item.Name));

@@ -16,7 +16,7 @@ namespace FollowerMonitor.Tests
         private void SaveLinks(params LinkSetting[] links)
         {
             Application.Current.Properties["LinkSettings"] = JsonConvert.SerializeObject(links);
-            Application.Current.SavePropertiesAsync().Wait();
+            SaveProperties();
         }
 
         [Fact]
@@ -64,7 +64,7 @@ namespace FollowerMonitor.Tests
             StartApp();
             SaveLinks(Link("youtube.png", "UCK8sQmJBp8GCxrOtXWBpyEA", "Google", 0), Link("twitch.png", "404404", "Gone", 1));
             Application.Current.Properties["404404"] = 321;
-            Application.Current.SavePropertiesAsync().Wait();
+            SaveProperties();
 
             var home = StartApp();
 
@@ -79,7 +79,7 @@ namespace FollowerMonitor.Tests
             StartApp();
             SaveLinks(Link("instagram.png", "instagram", "instagram", 0), Link("youtube.png", "UCK8sQmJBp8GCxrOtXWBpyEA", "Google", 1));
             Application.Current.Properties.Remove("RemovedInstagram");
-            Application.Current.SavePropertiesAsync().Wait();
+            SaveProperties();
 
             var home = StartApp();
 
