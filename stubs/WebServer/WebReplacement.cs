@@ -15,6 +15,7 @@ using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Web;
 using Newtonsoft.Json;
@@ -73,6 +74,11 @@ namespace FollowerMonitor.WebServer
         }
 
         public WebData Data { get; }
+
+        /// <summary>How many requests it has answered.</summary>
+        public int Answered => answered;
+
+        private int answered;
 
         /// <summary>While set, every connection is closed unanswered, as when the network is lost.</summary>
         public bool Unreachable { get; set; }
@@ -177,6 +183,7 @@ namespace FollowerMonitor.WebServer
             stream.Write(response, 0, response.Length);
             stream.Write(content, 0, content.Length);
             stream.Flush();
+            Interlocked.Increment(ref answered);
         }
 
         private static (int, string, byte[]) Json(object value) =>

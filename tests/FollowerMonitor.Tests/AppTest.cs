@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using FollowerMonitor.Platform;
 using FollowerMonitor.ViewModels;
 using FollowerMonitor.WebServer;
@@ -17,7 +18,7 @@ namespace FollowerMonitor.Tests
     /// Starts App on the stand-in platform, with a fresh properties store, against the web
     /// replacement; acts as the user does.
     /// </summary>
-    public abstract class AppTest
+    public abstract class AppTest : IDisposable
     {
         protected static readonly WebReplacement Web;
 
@@ -36,6 +37,21 @@ namespace FollowerMonitor.Tests
             Web = new WebReplacement(new Uri(Environment.GetEnvironmentVariable("HTTPS_PROXY")).Port,
                 Environment.GetEnvironmentVariable("SSL_CERT_FILE"), Path.Combine(AppContext.BaseDirectory, "sample-data.json"));
             Web.Start();
+        }
+
+        /// <summary>
+        /// Lets what the app still fetches in the background (digit images) end in this test's
+        /// store: waits until the web replacement has been asked nothing for a while.
+        /// </summary>
+        public void Dispose()
+        {
+            int answered;
+            do
+            {
+                answered = Web.Answered;
+                Thread.Sleep(300);
+            }
+            while (Web.Answered != answered);
         }
 
         protected NavigationPage Stack => (NavigationPage)App.MainPage;

@@ -54,6 +54,8 @@ namespace FollowerMonitor.Tests
             var preview = Find<Image>(((ViewCell)Find<ListView>(Current).TemplatedItems[0]).View);
             Assert.IsType<StreamImageSource>(preview.Source);
             Assert.True(Application.Current.Properties.ContainsKey("chocolate"));
+            var converter = (IValueConverter)((ContentPage)Current).Resources["PreviewProductIdToImageSourceConverter"];
+            Assert.Equal(Constants.PreviewImageBaseUrl + "gold.png?alt=media", ((UriImageSource)converter.Convert("gold", null, null, null)).Uri.ToString());
         }
 
         [Fact]
