@@ -59,7 +59,6 @@ namespace FollowerMonitor.WebServer
         private readonly RSA leafKey = RSA.Create(2048);
         private readonly X509Certificate2 authority;
         private readonly ConcurrentDictionary<string, X509Certificate2> certificates = new ConcurrentDictionary<string, X509Certificate2>();
-        private TcpListener listener;
 
         public WebReplacement(int port, string caPemFile, string dataFile)
         {
@@ -91,7 +90,7 @@ namespace FollowerMonitor.WebServer
 
         public void Start()
         {
-            listener = new TcpListener(IPAddress.Loopback, port);
+            var listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
             File.WriteAllText(caPemFile, authority.ExportCertificatePem());
             Task.Run(async () =>
@@ -105,8 +104,6 @@ namespace FollowerMonitor.WebServer
                 }
             });
         }
-
-        public void Stop() => listener.Stop();
 
         private async Task Serve(TcpClient client)
         {

@@ -145,7 +145,7 @@ namespace FollowerMonitor.Tests
 
             var help = CurrentModel<PopupHelpPageViewModel>();
             Assert.Equal("https://zen.yandex.ru/{id}", help.URL);
-            var image = Find<Image>(((PanCardView.CarouselView)Find<PanCardView.CarouselView>(Current)).CurrentView);
+            var image = Find<Image>(Find<PanCardView.CarouselView>(Current).CurrentView);
             Assert.Equal("yandexzen_help_1", ((FileImageSource)image.Source).File);
 
             Find<ImageButton>(Current, b => b.Command == help.CloseCommand).Command.Execute(null);
