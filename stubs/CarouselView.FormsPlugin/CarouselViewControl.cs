@@ -1,7 +1,8 @@
-// Stand-in for CarouselView.FormsPlugin (not served here): makes a view for each item through the
-// item template, in list order, and shows the one at Position.
+// Stand-in for CarouselView.FormsPlugin (not served here): shows the item at Position, making its
+// view through the item template when that position is first shown, as a pager does.
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using Xamarin.Forms;
 
 namespace CarouselView.FormsPlugin.Abstractions
@@ -23,7 +24,7 @@ namespace CarouselView.FormsPlugin.Abstractions
         public static readonly BindableProperty PositionProperty = BindableProperty.Create(nameof(Position), typeof(int), typeof(CarouselViewControl), 0, BindingMode.TwoWay,
             propertyChanged: (bindable, oldValue, newValue) => ((CarouselViewControl)bindable).ShowPosition());
 
-        private readonly List<View> views = new List<View>();
+        private readonly Dictionary<int, View> views = new Dictionary<int, View>();
 
         public IEnumerable ItemsSource
         {
@@ -48,22 +49,25 @@ namespace CarouselView.FormsPlugin.Abstractions
         private void CreateViews()
         {
             views.Clear();
-            if (ItemsSource != null && ItemTemplate != null)
-            {
-                foreach (var item in ItemsSource)
-                {
-                    var content = ItemTemplate.CreateContent();
-                    var view = content as View ?? ((ViewCell)content).View;
-                    view.BindingContext = item;
-                    views.Add(view);
-                }
-            }
             ShowPosition();
         }
 
         private void ShowPosition()
         {
-            Content = Position >= 0 && Position < views.Count ? views[Position] : null;
+            var items = ItemsSource?.Cast<object>().ToList();
+            if (items == null || ItemTemplate == null || Position < 0 || Position >= items.Count)
+            {
+                Content = null;
+                return;
+            }
+            if (!views.TryGetValue(Position, out var view))
+            {
+                var content = ItemTemplate.CreateContent();
+                view = content as View ?? ((ViewCell)content).View;
+                view.BindingContext = items[Position];
+                views[Position] = view;
+            }
+            Content = view;
         }
     }
 }
