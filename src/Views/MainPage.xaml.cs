@@ -15,14 +15,6 @@ namespace FollowerMonitor.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MainPage : ContentPage
     {
-        /// <summary>
-        /// Row cursor shared by both item templates. Each template call builds the cell for
-        /// Subscriptions[count] and then advances, so it relies on the factory running once per
-        /// item, in list order. It is reset whenever a template is created and wraps back to 0
-        /// after the last item.
-        /// </summary>
-        private int count;
-
         public MainPage()
         {
             InitializeComponent();
@@ -98,25 +90,25 @@ namespace FollowerMonitor.Views
             }
         }
 
+        /// <summary>
+        /// Each cell's row is built for the subscription the list binds the cell to.
+        /// </summary>
         private DataTemplate CreatePortraitDataTemplate()
         {
-            count = 0;
-
-            return new DataTemplate(() =>
+            Func<Models.Subscription, View> createRow = instance =>
             {
                 MainPageViewModel vm = BindingContext as MainPageViewModel;
                 var dataContext = vm.Subscriptions;
 
                 if (dataContext.Count == 0)
                 {
-                    return new ViewCell { View = new Grid() };
+                    return new Grid();
                 }
 
                 // Every row gets as many digit columns as the largest count has digits, so the
                 // digits of all rows line up. Max throws on an empty list, which is why the empty
                 // case returns first.
                 int maxSubscription = dataContext.Select(o => o.Subscriptions).Max();
-                Models.Subscription instance = dataContext[count];
 
                 int numberLength = instance.Subscriptions.ToString().Length;
                 int maxNumberLength = maxSubscription.ToString().Length;
@@ -231,21 +223,23 @@ namespace FollowerMonitor.Views
                 grid.Children.Add(imageSocialMediaIcon, 0, 0);
                 grid.Children.Add(imageProfilePic, 1, 0);
 
-                count++;
-                if (count == vm.Subscriptions.Count)
-                {
-                    count = 0;
-                }
+                return grid;
+            };
 
-                return new ViewCell { View = grid };
+            return new DataTemplate(() =>
+            {
+                var cell = new ViewCell();
+                cell.BindingContextChanged += (o, e) => cell.View = cell.BindingContext is Models.Subscription instance ? createRow(instance) : null;
+                return cell;
             });
         }
 
+        /// <summary>
+        /// Each carousel page is built for the subscription the carousel binds it to.
+        /// </summary>
         private DataTemplate CreateLandscapeDataTemplate()
         {
-            count = 0;
-            
-            return new DataTemplate(() =>
+            Func<Models.Subscription, View> createPage = instance =>
             {
                 var stackLayout = new StackLayout
                 {
@@ -257,11 +251,10 @@ namespace FollowerMonitor.Views
 
                 if (dataContext.Count == 0)
                 {
-                    return new ViewCell { View = new Grid() };
+                    return new Grid();
                 }
 
                 int maxSubscription = dataContext.Select(o => o.Subscriptions).Max();
-                Models.Subscription instance = dataContext[count];
 
                 int numberLength = instance.Subscriptions.ToString().Length;
                 int maxNumberLength = maxSubscription.ToString().Length;
@@ -400,14 +393,15 @@ namespace FollowerMonitor.Views
                 // number.
                 Grid.SetColumnSpan(stackLayoutItemInfo, maxNumberLength);
 
-                count++;
-                if (count == vm.Subscriptions.Count)
-                {
-                    count = 0;
-                }
-                
                 stackLayout.Children.Add(grid);
                 return stackLayout;
+            };
+
+            return new DataTemplate(() =>
+            {
+                var itemView = new ContentView();
+                itemView.BindingContextChanged += (o, e) => itemView.Content = itemView.BindingContext is Models.Subscription instance ? createPage(instance) : null;
+                return itemView;
             });
         }
 
@@ -507,7 +501,7 @@ namespace FollowerMonitor.Views
             (BindingContext as MainPageViewModel).SelectedIndex = 0;
 
             // SelectedIndex is set to 0 just before this, so the carousel starts at the first
-            // item. That is the same item at which the template's cursor starts.
+            // item.
             var dataTemplate = CreateLandscapeDataTemplate();
             var carouselView = new CarouselViewControl
             {

@@ -3,9 +3,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using FollowerMonitor.Models;
 using FollowerMonitor.Platform;
 using FollowerMonitor.ViewModels;
 using FollowerMonitor.WebServer;
+using Newtonsoft.Json;
 using Plugin.InAppBilling;
 using Xamarin.Forms;
 using Xunit;
@@ -83,6 +85,15 @@ namespace FollowerMonitor.Tests
         }
 
         protected static void SaveProperties() => Application.Current.SavePropertiesAsync().Wait();
+
+        protected static LinkSetting Link(string icon, string id, string name, int position, bool enabled = true) =>
+            new LinkSetting { Item = new SearchItem { SocialMediaIcon = icon, Id = id, Name = name }, Position = position, Enabled = enabled };
+
+        protected static void SaveLinks(params LinkSetting[] links)
+        {
+            Application.Current.Properties["LinkSettings"] = JsonConvert.SerializeObject(links);
+            SaveProperties();
+        }
 
         /// <summary>Taps the toolbar item of the current page that shows this icon.</summary>
         protected void TapToolbar(string icon)

@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 using FollowerMonitor.Platform;
+using FollowerMonitor.ViewModels;
 using MarcTron.Plugin;
 using MarcTron.Plugin.Controls;
 using CarouselView.FormsPlugin.Abstractions;
@@ -17,6 +19,17 @@ namespace FollowerMonitor.Tests
             ((IListViewController)Find<ListView>(Current)).SendRefreshing();
             Phone.WaitUntil(() => !Home.IsRefreshing);
         }
+
+        private MainPageViewModel StartWithTwoChannels()
+        {
+            StartApp();
+            SaveLinks(Link("youtube.png", "UCK8sQmJBp8GCxrOtXWBpyEA", "Google", 0), Link("twitch.png", "12826", "Twitch", 1));
+            return StartApp();
+        }
+
+        private Grid Row(int index) => (Grid)((ViewCell)Find<ListView>(Current).TemplatedItems[index]).View;
+
+        private static string IconOf(Grid row) => ((FileImageSource)row.Children.OfType<Image>().Single(i => Grid.GetColumn(i) == 0).Source).File;
 
         private static string DigitsOf(Grid row, Func<Image, string> digit) =>
             string.Concat(row.Children.OfType<Image>().Where(i => Grid.GetColumn(i) >= 2).OrderBy(Grid.GetColumn).Select(digit));
@@ -90,6 +103,32 @@ namespace FollowerMonitor.Tests
             row = (Grid)((ViewCell)Find<ListView>(Current).TemplatedItems[0]).View;
 
             Assert.Equal(8, DigitsOf(row, i => i.Source is StreamImageSource ? "s" : "").Length);
+        }
+
+        [Fact]
+        public void AfterARefreshEachRowShowsItsOwnChannelWhenOnlyTheFirstWasDrawn()
+        {
+            StartWithTwoChannels();
+            Assert.Equal("youtube.png", IconOf(Row(0)));
+
+            PullToRefresh();
+
+            Assert.Equal(new[] { "youtube.png", "twitch.png" }, new[] { IconOf(Row(0)), IconOf(Row(1)) });
+        }
+
+        [Fact]
+        public void AfterARefreshTheCarouselShowsTheChannelAtItsPosition()
+        {
+            var home = StartWithTwoChannels();
+            Current.Layout(new Rectangle(0, 0, 400, 800));
+            Current.Layout(new Rectangle(0, 0, 800, 400));
+            var carousel = Find<CarouselViewControl>(Current);
+            carousel.Position = 1;
+
+            home.Refresh().Wait();
+
+            Assert.Equal(home.Subscriptions[carousel.Position].Item.Name, Find<Label>(carousel).Text);
+            Current.Layout(new Rectangle(0, 0, 400, 800));
         }
 
         [Fact]

@@ -10,15 +10,6 @@ namespace FollowerMonitor.Tests
     /// <summary>J1: start and home screen.</summary>
     public class StartTests : AppTest
     {
-        private static LinkSetting Link(string icon, string id, string name, int position, bool enabled = true) =>
-            new LinkSetting { Item = new SearchItem { SocialMediaIcon = icon, Id = id, Name = name }, Position = position, Enabled = enabled };
-
-        private void SaveLinks(params LinkSetting[] links)
-        {
-            Application.Current.Properties["LinkSettings"] = JsonConvert.SerializeObject(links);
-            SaveProperties();
-        }
-
         [Fact]
         public void FirstStartShowsTheDefaultYouTubeChannel()
         {
