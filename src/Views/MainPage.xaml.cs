@@ -138,9 +138,9 @@ namespace FollowerMonitor.Views
                     theme = (string)Application.Current.Properties["Theme"];
                 }
                 
-                // The presence of one digit key is taken to mean the whole set is buffered. The
-                // landscape template checks theme + "9" instead of theme + "0".
-                if (!Application.Current.Properties.ContainsKey(theme + "0"))
+                // The digits are stored in order 0 to 9, so the last one, theme + "9", is taken to
+                // mean the whole set is buffered.
+                if (!Application.Current.Properties.ContainsKey(theme + "9"))
                 {
                     // 2. There is no local image buffer exists
 

@@ -132,6 +132,15 @@ namespace FollowerMonitor.Tests
         }
 
         [Fact]
+        public void ARowDrawnWhileTheDigitImagesAreBeingStoredTakesThemFromTheDownloadAddress()
+        {
+            StartApp();
+            Application.Current.Properties["normal0"] = "";
+
+            Assert.Equal(8, DigitsOf(Row(0), i => i.Source is UriImageSource ? "u" : "").Length);
+        }
+
+        [Fact]
         public void LandscapeShowsTheCarouselWithTheChannelNameAndHidesTheStatusBar()
         {
             StartApp();
