@@ -17,7 +17,6 @@ namespace FollowerMonitor.ViewModels
     {
         private ObservableCollection<Subscription> subscriptions;
         private bool isRefreshing;
-        private List<Subscription> sub;
         private DateTime lastRefreshDateTime;
         private string errorMessage;
 
@@ -93,9 +92,9 @@ namespace FollowerMonitor.ViewModels
             //Timer to update subscriber count
             Device.StartTimer(new TimeSpan(0, updateTimer, 0), () =>
             {
-                // The refresh is started without awaiting; returning true keeps the timer
-                // repeating.
-                Task.Factory.StartNew(async () =>
+                // The refresh is started on the main thread without awaiting; returning true keeps
+                // the timer repeating.
+                Device.BeginInvokeOnMainThread(async () =>
                 {
                     await Refresh();
                 });
@@ -246,7 +245,7 @@ namespace FollowerMonitor.ViewModels
                 ErrorMessage = "Existing Instagram linkage is no longer available.\nPlease add this linkage again";
             }
 
-            sub = new List<Subscription>(); //load empty List
+            var sub = new List<Subscription>(); //load empty List
 
             //add default youtube if linksettings null
             if (!Application.Current.Properties.ContainsKey("LinkSettings"))

@@ -60,6 +60,17 @@ namespace FollowerMonitor.Tests
         }
 
         [Fact]
+        public void ATimerRefreshDuringAnotherRefreshShowsEachChannelOnce()
+        {
+            var home = StartWithTwoChannels();
+
+            Task.WaitAll(home.Refresh(), home.Refresh());
+
+            Assert.False(home.IsRefreshing);
+            Assert.Equal(new[] { "Google", "Twitch" }, home.Subscriptions.Select(s => s.Item.Name));
+        }
+
+        [Fact]
         public void TheSixthRefreshWithinFiveMinutesIsRefused()
         {
             StartApp();
