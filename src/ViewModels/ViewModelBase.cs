@@ -45,7 +45,6 @@ namespace FollowerMonitor.ViewModels
             get { return isBusy; }
             set
             {
-                isBusy = value;
                 SetProperty(ref isBusy, value);
             }
         }
@@ -55,7 +54,6 @@ namespace FollowerMonitor.ViewModels
             get { return canNavigate; }
             set
             {
-                canNavigate = value;
                 SetProperty(ref canNavigate, value);
             }
         }
