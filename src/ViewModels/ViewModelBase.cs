@@ -5,6 +5,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Runtime.CompilerServices;
+using System.Runtime.ExceptionServices;
 
 namespace FollowerMonitor.ViewModels
 {
@@ -98,7 +99,7 @@ namespace FollowerMonitor.ViewModels
             }
             catch (TaskCanceledException)
             {
-
+                UpdateIsBusy(false);
             }
             catch (AggregateException ex)
             {
@@ -115,10 +116,11 @@ namespace FollowerMonitor.ViewModels
                 exception = ex;
             }
 
-            // Busy is cleared on any caught failure except cancellation, which leaves it set.
+            // Busy is cleared on any caught failure, then the failure is thrown again.
             if (exception != null)
             {
                 UpdateIsBusy(false);
+                ExceptionDispatchInfo.Capture(exception).Throw();
             }
         }
 
