@@ -163,6 +163,8 @@ namespace FollowerMonitor.Services
                         // becomes 1234. A compact form such as "1.2k" would become 12. No digits
                         // at all gives an empty string, which makes int.Parse throw.
                         followers = int.Parse(System.Text.RegularExpressions.Regex.Replace(inputFollowers, "[^0-9]", ""));
+                        Application.Current.Properties[id] = followers;
+                        await Application.Current.SavePropertiesAsync();
                         return followers;
                     }
                     catch(Exception)
@@ -176,8 +178,7 @@ namespace FollowerMonitor.Services
                 }
 
                 // Reached only when the first scrape returned a failure status or its parse threw.
-                // A successful parse returns early, so the later fallbacks and the local store are
-                // skipped on that path.
+                // A successful parse returns early, so the later fallbacks are skipped on that path.
                 if (!isSuccessful)
                 {
                     client = new RestClient("https://www.instagram.com/graphql/query");
@@ -316,11 +317,10 @@ namespace FollowerMonitor.Services
                     // is stored.
                     if (data.Count == 0) return -1;
                     var result = data.FirstOrDefault().Followers_count;
-                    // The count is stored even when it is zero, but zero is then returned as -1.
-                    // The stored value and the returned value can therefore differ.
+                    // The count is stored and returned, zero included.
                     Application.Current.Properties[id] = result;
                     await Application.Current.SavePropertiesAsync();
-                    if (result > 0) return result;
+                    if (result >= 0) return result;
                     return -1;
                 }
                 return -1;
@@ -553,7 +553,8 @@ namespace FollowerMonitor.Services
                         var likeRegex = System.Text.RegularExpressions.Regex.Replace(doc.DocumentNode.Descendants("div").FirstOrDefault(o => o.Attributes.Any(b => b.Value == "_1drq")).InnerText, "[^0-9]", "");
 
                         var likes = int.Parse(likeRegex);
-
+                        Application.Current.Properties[id] = likes;
+                        await Application.Current.SavePropertiesAsync();
                         return likes;
                     }
                     catch (Exception)

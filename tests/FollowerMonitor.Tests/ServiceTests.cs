@@ -40,20 +40,20 @@ namespace FollowerMonitor.Tests
         };
 
         [Theory]
-        [InlineData("YouTube", "UCBR8-60-B28hp2BmDPdntcQ", 37200000, true)]
-        [InlineData("Instagram", "25025320", 612000000, false)]
-        [InlineData("Instagram", "18428658", 283000000, true)]
-        [InlineData("Instagram", "1067259270", 96000000, true)]
-        [InlineData("Twitter", "11348282", 84100000, true)]
-        [InlineData("Twitch", "71092938", 11900000, true)]
-        [InlineData("Dailymotion", "x23hb6p", 61000, true)]
-        [InlineData("Facebook", "facebook", 188000000, false)]
-        [InlineData("YandexZen", "media/zen", 1234567, true)]
-        [InlineData("TikTok", "nasa", 8700000, true)]
-        public async Task ACountIsReadAndStoredUnderTheChannelId(string network, string id, int followers, bool stored)
+        [InlineData("YouTube", "UCBR8-60-B28hp2BmDPdntcQ", 37200000)]
+        [InlineData("Instagram", "25025320", 612000000)]
+        [InlineData("Instagram", "18428658", 283000000)]
+        [InlineData("Instagram", "1067259270", 96000000)]
+        [InlineData("Twitter", "11348282", 84100000)]
+        [InlineData("Twitch", "71092938", 11900000)]
+        [InlineData("Dailymotion", "x23hb6p", 61000)]
+        [InlineData("Facebook", "facebook", 188000000)]
+        [InlineData("YandexZen", "media/zen", 1234567)]
+        [InlineData("TikTok", "nasa", 8700000)]
+        public async Task ACountIsReadAndStoredUnderTheChannelId(string network, string id, int followers)
         {
             Assert.Equal(followers, await Count(network, id));
-            Assert.Equal(stored ? followers : (int?)null, Application.Current.Properties.TryGetValue(id, out var value) ? (int?)value : null);
+            Assert.Equal(followers, (int)Application.Current.Properties[id]);
         }
 
         [Theory]
