@@ -24,6 +24,7 @@ namespace FollowerMonitor.Platform
     {
         private static readonly object subscriber = new object();
         private static bool started;
+        private static readonly List<Timer> running = new List<Timer>();
 
         /// <summary>The folder of the app's properties; the setting FOLLOWERMONITOR_DATA names it.</summary>
         public static string PropertiesFolder { get; private set; }
@@ -48,6 +49,12 @@ namespace FollowerMonitor.Platform
                 Dialogs.Clear();
             Answers.Clear();
             Timers.Clear();
+            // A start is a new process of the app: the timers of an earlier start end with it.
+            lock (running)
+            {
+                running.ForEach(timer => timer.Dispose());
+                running.Clear();
+            }
             StatusBarVisible = true;
             if (started)
                 return;
@@ -129,8 +136,6 @@ namespace FollowerMonitor.Platform
 
         private class PlatformServices : IPlatformServices
         {
-            private readonly List<Timer> timers = new List<Timer>();
-
             public bool IsInvokeRequired => false;
 
             public OSAppTheme RequestedTheme => OSAppTheme.Light;
@@ -177,8 +182,8 @@ namespace FollowerMonitor.Platform
                     if (!callback())
                         timer.Dispose();
                 }, null, interval, interval);
-                lock (timers)
-                    timers.Add(timer);
+                lock (running)
+                    running.Add(timer);
             }
 
             public void QuitApplication()

@@ -36,6 +36,10 @@ namespace FollowerMonitor.Tests
 
         static AppTest()
         {
+            // With the thread pool's few default threads on a small machine, the app's fetches were
+            // seen to stall for over a second, past the quiet time Dispose waits for, and end in
+            // the next test's store.
+            ThreadPool.SetMinThreads(32, 32);
             Web = new WebReplacement(new Uri(Environment.GetEnvironmentVariable("HTTPS_PROXY")).Port,
                 Environment.GetEnvironmentVariable("SSL_CERT_FILE"), Path.Combine(AppContext.BaseDirectory, "sample-data.json"));
             Web.Start();
