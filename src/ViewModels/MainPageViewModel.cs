@@ -63,6 +63,7 @@ namespace FollowerMonitor.ViewModels
 
         int refreshCount;
         bool hasOldInstagram;
+        bool destroyed;
 
         public MainPageViewModel(INavigationService navigationService, IPageDialogService pageDialogService, ISocialMediaService socialMediaService, IFirebaseService firebaseService)
                 : base(navigationService)
@@ -92,6 +93,9 @@ namespace FollowerMonitor.ViewModels
             //Timer to update subscriber count
             Device.StartTimer(new TimeSpan(0, updateTimer, 0), () =>
             {
+                // Both timers end once the page is destroyed.
+                if (destroyed)
+                    return false;
                 // The refresh is started on the main thread without awaiting; returning true keeps
                 // the timer repeating.
                 Device.BeginInvokeOnMainThread(async () =>
@@ -104,6 +108,8 @@ namespace FollowerMonitor.ViewModels
             //Timer to change page
             Device.StartTimer(new TimeSpan(0, 0, 5), () =>
             {
+                if (destroyed)
+                    return false;
                 if (Subscriptions != null &&
                     Subscriptions.Count > 0)
                 {
@@ -119,6 +125,11 @@ namespace FollowerMonitor.ViewModels
                 return true;
             });
 
+        }
+
+        public override void Destroy()
+        {
+            destroyed = true;
         }
 
         /// <summary>
