@@ -34,6 +34,8 @@ namespace FollowerMonitor.Views
         // Handle bug forms can't detect size change
         protected override void OnBindingContextChanged()
         {
+            base.OnBindingContextChanged();
+
             // The templates read BindingContext as MainPageViewModel, so the page is rendered
             // again once the view model is attached.
             if (Width > Height)
