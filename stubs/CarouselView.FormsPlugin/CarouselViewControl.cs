@@ -62,8 +62,7 @@ namespace CarouselView.FormsPlugin.Abstractions
             }
             if (!views.TryGetValue(Position, out var view))
             {
-                var content = ItemTemplate.CreateContent();
-                view = content as View ?? ((ViewCell)content).View;
+                view = (View)ItemTemplate.CreateContent();
                 view.BindingContext = items[Position];
                 views[Position] = view;
             }

@@ -103,7 +103,7 @@ namespace FollowerMonitor.Tests
         public void PortraitRowsShowADigitImagePerDigitFromTheDownloadAddressThenFromStore()
         {
             StartApp();
-            var row = (Grid)((ViewCell)Find<ListView>(Current).TemplatedItems[0]).View;
+            var row = Row(0);
 
             Assert.Equal("11300000", DigitsOf(row, i => ((UriImageSource)i.Source).Uri.ToString().Replace(Constants.ImageBaseUrl + "normal%2Fnormal", "")[0].ToString()));
             Assert.Equal(new[] { "youtube.png", "https://yt3.ggpht.com/-v0soe-ievYE/AAAAAAAAAAI/AAAAAAAAAAA/OixOH_h84Po/s88-c-k-no-mo-rj-c0xffffff/photo.jpg" },
@@ -111,7 +111,7 @@ namespace FollowerMonitor.Tests
             Phone.WaitUntil(() => Application.Current.Properties.ContainsKey("normal9"));
 
             PullToRefresh();
-            row = (Grid)((ViewCell)Find<ListView>(Current).TemplatedItems[0]).View;
+            row = Row(0);
 
             Assert.Equal(8, DigitsOf(row, i => i.Source is StreamImageSource ? "s" : "").Length);
         }
@@ -139,7 +139,6 @@ namespace FollowerMonitor.Tests
             home.Refresh().Wait();
 
             Assert.Equal(home.Subscriptions[carousel.Position].Item.Name, Find<Label>(carousel).Text);
-            Current.Layout(new Rectangle(0, 0, 400, 800));
         }
 
         [Fact]
