@@ -60,11 +60,11 @@ namespace FollowerMonitor.Tests
         }
 
         [Fact]
-        public void ATimerRefreshDuringAnotherRefreshShowsEachChannelOnce()
+        public async Task ATimerRefreshDuringAnotherRefreshShowsEachChannelOnce()
         {
             var home = StartWithTwoChannels();
 
-            Task.WaitAll(home.Refresh(), home.Refresh());
+            await Task.WhenAll(home.Refresh(), home.Refresh());
 
             Assert.False(home.IsRefreshing);
             Assert.Equal(new[] { "Google", "Twitch" }, home.Subscriptions.Select(s => s.Item.Name));
@@ -128,7 +128,7 @@ namespace FollowerMonitor.Tests
         }
 
         [Fact]
-        public void AfterARefreshTheCarouselShowsTheChannelAtItsPosition()
+        public async Task AfterARefreshTheCarouselShowsTheChannelAtItsPosition()
         {
             var home = StartWithTwoChannels();
             Current.Layout(new Rectangle(0, 0, 400, 800));
@@ -136,7 +136,7 @@ namespace FollowerMonitor.Tests
             var carousel = Find<CarouselViewControl>(Current);
             carousel.Position = 1;
 
-            home.Refresh().Wait();
+            await home.Refresh();
 
             Assert.Equal(home.Subscriptions[carousel.Position].Item.Name, Find<Label>(carousel).Text);
         }
