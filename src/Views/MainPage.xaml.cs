@@ -144,12 +144,12 @@ namespace FollowerMonitor.Views
                 // mean the whole set is buffered.
                 if (!Application.Current.Properties.ContainsKey(theme + "9"))
                 {
-                    // 2. There is no local image buffer exists
+                    // The digit images aren't stored yet.
 
-                    // a. Download number images then save in local buffer
+                    // Download them and store them.
                     vm.DownloadNumberImage(theme).ContinueWith(task => {});
                     
-                    // b. Download number images directly
+                    // Meanwhile show them from their download addresses.
                     for (int i = 0; i < maxNumberLength; i++)
                     {
                         string imageUrl = Constants.ImageBaseUrl + theme + "%2F" + theme;
@@ -184,7 +184,7 @@ namespace FollowerMonitor.Views
                 }
                 else
                 {
-                    // 3. There are local image buffer exists
+                    // The digit images are stored.
                     for (int i = 0; i < maxNumberLength; i++)
                     {
                         // Positions past this count's own length compute digit 0, so shorter
@@ -292,12 +292,12 @@ namespace FollowerMonitor.Views
 
                 if (!Application.Current.Properties.ContainsKey(theme + "9"))
                 {
-                    // 2. There is no local image buffer exists
+                    // The digit images aren't stored yet.
 
-                    // a. Download number images then save in local buffer
+                    // Download them and store them.
                     vm.DownloadNumberImage(theme).ContinueWith(task => {});
 
-                    // b. Download number images directly
+                    // Meanwhile show them from their download addresses.
                     for (int i = 0; i < maxNumberLength; i++)
                     {
                         string imageUrl = Constants.ImageBaseUrl + theme + "%2F" + theme;
@@ -327,7 +327,7 @@ namespace FollowerMonitor.Views
                 }
                 else
                 {
-                    // 3. There are local image buffer exists
+                    // The digit images are stored.
                     for (int i = 0; i < maxNumberLength; i++)
                     {
                         string localKey = theme + ((int)(instance.Subscriptions / Math.Pow(10, i) % 10)).ToString();
