@@ -73,8 +73,8 @@ namespace FollowerMonitor.ViewModels
             // back from SearchChannelPage is appended to the saved list, not to a stale copy.
             if (Application.Current.Properties.ContainsKey("LinkSettings"))
             {
-                List<LinkSetting> links1 = JsonConvert.DeserializeObject<List<LinkSetting>>(Application.Current.Properties["LinkSettings"] as string);
-                LinkSettings = new ObservableCollection<LinkSetting>(links1);
+                List<LinkSetting> links = JsonConvert.DeserializeObject<List<LinkSetting>>(Application.Current.Properties["LinkSettings"] as string);
+                LinkSettings = new ObservableCollection<LinkSetting>(links);
             }
 
             // Set when returning from the channel search; the new channel is enabled and placed
@@ -82,13 +82,13 @@ namespace FollowerMonitor.ViewModels
             var selectedItem = (SearchItem)parameters["SelectedItem"];
             if (selectedItem != null)
             {
-                var link1 = new LinkSetting
+                var link = new LinkSetting
                 {
                     Item = selectedItem,
                     Enabled = true,
                     Position = LinkSettings.Count
                 };
-                LinkSettings.Add(link1);
+                LinkSettings.Add(link);
 
             }
 
@@ -138,17 +138,17 @@ namespace FollowerMonitor.ViewModels
 
         public void ExecuteMoveUpCommand(object item)
         {
-            LinkSetting ls1 = item as LinkSetting;
-            if (ls1 != null)
+            LinkSetting ls = item as LinkSetting;
+            if (ls != null)
             {
                 // SingleOrDefault relies on positions being unique; duplicates would throw.
-                var ls2 = LinkSettings.SingleOrDefault(o => o.Position == ls1.Position - 1);
+                var above = LinkSettings.SingleOrDefault(o => o.Position == ls.Position - 1);
                 // A swap is allowed only within the same enabled state, so an enabled entry never
                 // moves below a disabled one or the reverse.
-                if (ls2 != null && ls1.Enabled == ls2.Enabled) // just need to handle move item up
+                if (above != null && ls.Enabled == above.Enabled) // just need to handle move item up
                 {
-                    ls2.Position = ls1.Position;
-                    ls1.Position = ls1.Position - 1;
+                    above.Position = ls.Position;
+                    ls.Position = ls.Position - 1;
                     LinkSettings = new ObservableCollection<LinkSetting>(LinkSettings.OrderBy(o => o.Position).ToList());
                 }
             }

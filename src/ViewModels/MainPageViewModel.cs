@@ -169,15 +169,15 @@ namespace FollowerMonitor.ViewModels
 
                 if (removed == false)
                 {
-                    List<LinkSetting> link1 = JsonConvert.DeserializeObject<List<LinkSetting>>(Application.Current.Properties["LinkSettings"] as string);
+                    List<LinkSetting> links = JsonConvert.DeserializeObject<List<LinkSetting>>(Application.Current.Properties["LinkSettings"] as string);
 
-                    foreach (var l1 in link1.ToList())
+                    foreach (var link in links.ToList())
                     {
                         // An Instagram entry whose Id equals its Name is the old record format and
                         // is dropped.
-                        if (l1.Item.SocialMediaIcon == "instagram.png" && l1.Item.Id == l1.Item.Name)
+                        if (link.Item.SocialMediaIcon == "instagram.png" && link.Item.Id == link.Item.Name)
                         {
-                            link1.Remove(l1);
+                            links.Remove(link);
                             hasOldInstagram = true;
                             ErrorMessage = "Existing Instagram linkage is no longer available.\nPlease add this linkage again";
                         }
@@ -186,7 +186,7 @@ namespace FollowerMonitor.ViewModels
                     //Only save when has old project to prevent reloop
                     if (hasOldInstagram)
                     {
-                        string linkJson = JsonConvert.SerializeObject(link1);
+                        string linkJson = JsonConvert.SerializeObject(links);
                         Application.Current.Properties["LinkSettings"] = linkJson;
                     }
                     Application.Current.Properties["RemovedInstagram"] = true;
@@ -261,9 +261,9 @@ namespace FollowerMonitor.ViewModels
             //add default youtube if linksettings null
             if (!Application.Current.Properties.ContainsKey("LinkSettings"))
             {
-                List<LinkSetting> links1 = new List<LinkSetting>();
+                List<LinkSetting> defaultLinks = new List<LinkSetting>();
 
-                var newLS1 = new LinkSetting()
+                var defaultLink = new LinkSetting()
                 {
                     Item = new SearchItem()
                     {
@@ -278,9 +278,9 @@ namespace FollowerMonitor.ViewModels
                 };
 
 
-                links1.Add(newLS1);
+                defaultLinks.Add(defaultLink);
 
-                Application.Current.Properties["LinkSettings"] = JsonConvert.SerializeObject(links1);
+                Application.Current.Properties["LinkSettings"] = JsonConvert.SerializeObject(defaultLinks);
             }
 
 
@@ -389,7 +389,7 @@ namespace FollowerMonitor.ViewModels
 
         public async Task ExecuteCommentCommand()
         {
-            await NavigationService.NavigateAsync("FeedbackPage"); ;
+            await NavigationService.NavigateAsync("FeedbackPage");
         }
 
         public async Task DownloadNumberImage(string theme)
