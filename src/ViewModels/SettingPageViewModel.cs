@@ -11,14 +11,12 @@ using Xamarin.Forms;
 namespace FollowerMonitor.ViewModels
 {
     /// <summary>
-    /// Settings screen; Minutes and minutePath are parallel lists, so index i of the picker maps to
-    /// minutePath[i] (index 5 is "20 minutes" and 20).
+    /// Settings screen; Minutes and minuteValues are parallel lists, so index i of the picker maps
+    /// to minuteValues[i] (index 5 is "20 minutes" and 20).
     /// </summary>
     public class SettingPageViewModel : ViewModelBase
     {
         #region Properties
-
-        int updateInMinutes;
 
         List<string> themes;
         public List<string> Themes
@@ -27,9 +25,7 @@ namespace FollowerMonitor.ViewModels
             set => SetProperty(ref themes, value);
         }
 
-        List<string> themePath;
-
-        List<int> minutePath;
+        List<int> minuteValues;
 
         List<string> minutes;
         public List<string> Minutes
@@ -82,7 +78,7 @@ namespace FollowerMonitor.ViewModels
             SaveCommand = new Command(async () => await SaveProperties());
 
             // Must stay in the same order and length as the Minutes labels.
-            minutePath = new List<int> { 1, 3, 5, 10, 15, 20, 30, 60 };
+            minuteValues = new List<int> { 1, 3, 5, 10, 15, 20, 30, 60 };
         }
 
 
@@ -115,13 +111,13 @@ namespace FollowerMonitor.ViewModels
             if (Xamarin.Forms.Application.Current.Properties.ContainsKey("UpdateInMinutes"))
             {
                 var updateInMinute = (int)Xamarin.Forms.Application.Current.Properties["UpdateInMinutes"];
-                // A stored value outside minutePath gives index -1, which SaveProperties would
+                // A stored value outside minuteValues gives index -1, which SaveProperties would
                 // then use as a list index.
-                SelectedMinute = minutePath.IndexOf(updateInMinute);
+                SelectedMinute = minuteValues.IndexOf(updateInMinute);
             }
             else
             {
-                SelectedMinute = minutePath.IndexOf(15);
+                SelectedMinute = minuteValues.IndexOf(15);
                 // The default of 15 maps to index 4 and is written back so later reads find the
                 // key.
                 Xamarin.Forms.Application.Current.Properties["UpdateInMinutes"] = 15;
@@ -173,7 +169,7 @@ namespace FollowerMonitor.ViewModels
         /// </summary>
         public async Task SaveProperties()
         {
-            Xamarin.Forms.Application.Current.Properties["UpdateInMinutes"] = minutePath[SelectedMinute];
+            Xamarin.Forms.Application.Current.Properties["UpdateInMinutes"] = minuteValues[SelectedMinute];
             Xamarin.Forms.Application.Current.Properties["Theme"] = Themes[SelectedTheme];
             Xamarin.Forms.Application.Current.Properties["NightMode"] = IsNightMode.ToString();
 
