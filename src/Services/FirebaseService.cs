@@ -49,7 +49,7 @@ namespace FollowerMonitor.Services
                 for (var i = 0; i < keyValues.Count; i = i + 10)
                 {
                     var productIdArray = productIdList
-                        .GetRange(i, Math.Min(10, keyValues.Count(o => true) - i)).ToArray();
+                        .GetRange(i, Math.Min(10, keyValues.Count - i)).ToArray();
                     var purchaseItemsInfo =
                         await billing.GetProductInfoAsync(ItemType.InAppPurchase, productIdArray);
 

@@ -74,7 +74,7 @@ namespace FollowerMonitor.Services
                     // dictionary.
                     Application.Current.Properties[id] = result;
                     await Application.Current.SavePropertiesAsync();
-                    return int.Parse(data.Items[0].Statistics.SubscriberCount);
+                    return result;
                 }
                 else
                 {
@@ -372,8 +372,7 @@ namespace FollowerMonitor.Services
             IRestResponse response = null;
             try
             {
-                // The leading space is passed to RestClient exactly as written in the URL string.
-                var client = new RestClient(" https://api.twitch.tv/kraken/users");
+                var client = new RestClient("https://api.twitch.tv/kraken/users");
                 var request = new RestRequest(Method.GET);
                 request.AddHeader("Accept", "application/vnd.twitchtv.v5+json");
                 request.AddHeader("Client-ID", Constants.Twitch.ClientId);
@@ -583,7 +582,7 @@ namespace FollowerMonitor.Services
             {
                 // The search key is used as a path segment, so the key must be the author's exact
                 // channel name or id.
-                var client = new RestClient($"https://zen.yandex.ru/" + searchKey);
+                var client = new RestClient("https://zen.yandex.ru/" + searchKey);
                 var request = new RestRequest(Method.GET);
                 var result = new List<SearchItem>();
                 response = await client.ExecuteAsync(request);
@@ -641,7 +640,7 @@ namespace FollowerMonitor.Services
             IRestResponse response = null;
             try
             {
-                var client = new RestClient($"https://zen.yandex.ru/" + id);
+                var client = new RestClient("https://zen.yandex.ru/" + id);
                 var request = new RestRequest(Method.GET);
                 response = await client.ExecuteAsync(request);
                 if (response.IsSuccessful)
@@ -768,7 +767,7 @@ namespace FollowerMonitor.Services
                         var followers = int.Parse(result);
                         Application.Current.Properties[id] = followers;
                         await Application.Current.SavePropertiesAsync();
-                        return int.Parse(result);
+                        return followers;
                     }
                     catch (Exception)
                     {
