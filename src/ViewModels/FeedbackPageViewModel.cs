@@ -72,7 +72,7 @@ namespace FollowerMonitor.ViewModels
                 // throw FormatException on a bad format. The constructed object is not used.
                 if (!string.IsNullOrEmpty(Email))
                 {
-                    MailAddress m = new MailAddress(Email);
+                    new MailAddress(Email);
                 }
             }
             catch (FormatException)

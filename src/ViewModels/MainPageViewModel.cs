@@ -335,7 +335,7 @@ namespace FollowerMonitor.ViewModels
                     // "twitch.png" gives "twitch".
                     if (followers < 0)
                     {
-                        ErrorMessage = $"Error: Fail to load <" + l.Item.SocialMediaIcon.Substring(0, l.Item.SocialMediaIcon.Length - 4) + $"> {l.Item.Name}";
+                        ErrorMessage = "Error: Fail to load <" + l.Item.SocialMediaIcon.Substring(0, l.Item.SocialMediaIcon.Length - 4) + $"> {l.Item.Name}";
 
                         if (Application.Current.Properties.ContainsKey(l.Item.Id))
                         {
