@@ -9,15 +9,15 @@ namespace FollowerMonitor.Services
     /// </summary>
     public interface ISocialMediaService
     {
-        Task<int> GetYouTubeSubscrptions(string id);
+        Task<int> GetYouTubeSubscriptions(string id);
         Task<List<SearchItem>> SearchYouTubeChannels(string searchKey);
-        Task<int> GetInstagramSubscrptions(string id, string username);
+        Task<int> GetInstagramSubscriptions(string id, string username);
         Task<List<SearchItem>> SearchInstagramUsers(string searchKey);
-        Task<int> GetTwitterSubscrptions(string id);
+        Task<int> GetTwitterSubscriptions(string id);
         Task<List<SearchItem>> SearchTwitterUsers(string searchKey);
-        Task<int> GetTwitchSubscrptions(string id);
+        Task<int> GetTwitchSubscriptions(string id);
         Task<List<SearchItem>> SearchTwitchChannels(string searchKey);
-        Task<int> GetDailymotionSubscrptions(string id);
+        Task<int> GetDailymotionSubscriptions(string id);
         Task<List<SearchItem>> SearchDailymotionUsers(string searchKey);
         Task<int> GetFacebookLike(string id);
         Task<List<SearchItem>> SearchFacebookPages(string searchKey);

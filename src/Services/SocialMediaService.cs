@@ -52,7 +52,7 @@ namespace FollowerMonitor.Services
 
         #region YouTube
 
-        public async Task<int> GetYouTubeSubscrptions(string id)
+        public async Task<int> GetYouTubeSubscriptions(string id)
         {
             IRestResponse response = null;
             try
@@ -137,7 +137,7 @@ namespace FollowerMonitor.Services
 
         #region Instagram
 
-        public async Task<int> GetInstagramSubscrptions(string id, string username)
+        public async Task<int> GetInstagramSubscriptions(string id, string username)
         {
             IRestResponse response = null;
             try
@@ -301,7 +301,7 @@ namespace FollowerMonitor.Services
             }
         }
 
-        public async Task<int> GetTwitterSubscrptions(string id)
+        public async Task<int> GetTwitterSubscriptions(string id)
         {
             IRestResponse response = null;
             try
@@ -336,7 +336,7 @@ namespace FollowerMonitor.Services
 
         #region Twitch
 
-        public async Task<int> GetTwitchSubscrptions(string id)
+        public async Task<int> GetTwitchSubscriptions(string id)
         {
             IRestResponse response = null;
             try
@@ -448,7 +448,7 @@ namespace FollowerMonitor.Services
             }
         }
 
-        public async Task<int> GetDailymotionSubscrptions(string id)
+        public async Task<int> GetDailymotionSubscriptions(string id)
         {
             IRestResponse response = null;
             try

@@ -307,19 +307,19 @@ namespace FollowerMonitor.ViewModels
                             followers = await socialMediaService.GetFacebookLike(l.Item.Id);
                             break;
                         case "dailymotion.png":
-                            followers = await socialMediaService.GetDailymotionSubscrptions(l.Item.Id);
+                            followers = await socialMediaService.GetDailymotionSubscriptions(l.Item.Id);
                             break;
                         case "instagram.png":
-                            followers = await socialMediaService.GetInstagramSubscrptions(l.Item.Id, l.Item.Name);
+                            followers = await socialMediaService.GetInstagramSubscriptions(l.Item.Id, l.Item.Name);
                             break;
                         case "youtube.png":
-                            followers = await socialMediaService.GetYouTubeSubscrptions(l.Item.Id);
+                            followers = await socialMediaService.GetYouTubeSubscriptions(l.Item.Id);
                             break;
                         case "twitter.png":
-                            followers = await socialMediaService.GetTwitterSubscrptions(l.Item.Id);
+                            followers = await socialMediaService.GetTwitterSubscriptions(l.Item.Id);
                             break;
                         case "twitch.png":
-                            followers = await socialMediaService.GetTwitchSubscrptions(l.Item.Id);
+                            followers = await socialMediaService.GetTwitchSubscriptions(l.Item.Id);
                             break;
                         case "yandexzen.png":
                             followers = await socialMediaService.GetYandexZenSubscribers(l.Item.Id);

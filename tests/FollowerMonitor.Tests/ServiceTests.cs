@@ -29,11 +29,11 @@ namespace FollowerMonitor.Tests
 
         private Task<int> Count(string network, string id) => network switch
         {
-            "YouTube" => service.GetYouTubeSubscrptions(id),
-            "Instagram" => service.GetInstagramSubscrptions(id, Web.Data.Instagram.FirstOrDefault(c => c.Id == id)?.Name ?? id),
-            "Twitter" => service.GetTwitterSubscrptions(id),
-            "Twitch" => service.GetTwitchSubscrptions(id),
-            "Dailymotion" => service.GetDailymotionSubscrptions(id),
+            "YouTube" => service.GetYouTubeSubscriptions(id),
+            "Instagram" => service.GetInstagramSubscriptions(id, Web.Data.Instagram.FirstOrDefault(c => c.Id == id)?.Name ?? id),
+            "Twitter" => service.GetTwitterSubscriptions(id),
+            "Twitch" => service.GetTwitchSubscriptions(id),
+            "Dailymotion" => service.GetDailymotionSubscriptions(id),
             "Facebook" => service.GetFacebookLike(id),
             "YandexZen" => service.GetYandexZenSubscribers(id),
             _ => service.GetTikTokFollowers(id),
